@@ -1,6 +1,7 @@
 using System.Windows.Input;
 using Navigators;
 using DockFirmwareUpdateUtility.ViewModels;
+using ViewModels;
 
 namespace Navigators
 {
