@@ -58,7 +58,7 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
 
         /// <summary>
         /// The same instance is sent with every read and update event. Only updateNumber is ever
-        /// written to it, and only in the loop over ungrouped components.
+        /// written to it.
         /// </summary>
         private EventUpdateMessage updateMessage { get; set; } = new EventUpdateMessage();
 
@@ -1210,8 +1210,7 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
                         }
                         while (!isDo);
                         Progress = updateNumber;
-                        // This event is raised without setting updateMessage.updateNumber. The
-                        // handler sees the value left by the previous ungrouped component, or 0.
+                        updateMessage.updateNumber = updateNumber;
                         UpdateMessageEvent(this, updateMessage);
 
                         StoptUpateAnimation();
