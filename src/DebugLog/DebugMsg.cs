@@ -176,17 +176,15 @@ namespace DebugLog
         {
             DateTime NowDateTime = DateTime.Now;
             StringBuilder sResult = new StringBuilder($"{NowDateTime} : ");
+            foreach (string mSub in message)
+                sResult.Append(mSub + " ");
+
             if (_enable)
             {
-                foreach (string mSub in message)
-                    sResult.Append(mSub + " ");
-
                 sResult.Append("\r\n");
                 System.IO.File.AppendAllText(_filePath, $"{sResult}");
             }
 
-            // The timestamp prefix always reaches the console, but the message parts only when
-            // file logging is enabled.
             Console.WriteLine(sResult);
             Thread.Sleep(10);
         }
