@@ -25,13 +25,14 @@ namespace UserProcess
         /// <summary>
         /// For Read commands the version is cut out of the tool's standard output. The second
         /// space-separated token of the command must be the model name. For example, "-v ABC 1234
-        /// 5678" looks for "[ABC] Version=" and takes the text up to the next CRLF.
+        /// 5678" looks for "[ABC] Version=" and takes the text up to the next CRLF, or to the
+        /// end of the output. Output without that marker makes the read fail.
         /// </summary>
         public UpdateProcess.ReturnCode CreateProcess(UpdateProcess.CmdType cmdType, string toolName, string command, out string devcieVersion)
         {
             DebugLog.DebugMsg.WriteLine(DebugLog.DebugMsg.Level.LogOnly, string.Format("Execute {0}", command));
             devcieVersion = "";
-            Process process = new Process();
+            using Process process = new Process();
             ProcessStartInfo startInfo = process.StartInfo;
             // The tool runs from its own folder, so files it opens by relative path resolve next
             // to it rather than next to this program.
@@ -53,7 +54,16 @@ namespace UserProcess
                 string[] commandParaArray = command.Split(' ');
                 string parseStr = string.Format("[{0}] Version=", commandParaArray[1]);
                 int spot = line.IndexOf(parseStr);
+                // Output without the marker holds no version, so the read fails.
+                if (spot == -1)
+                {
+                    return UpdateProcess.ReturnCode.Fail;
+                }
                 int spotNewLine = line.IndexOf("\r\n", spot + 1);
+                if (spotNewLine == -1)
+                {
+                    spotNewLine = line.Length;
+                }
                 devcieVersion = line.Substring(spot + parseStr.Length, spotNewLine - (spot + parseStr.Length));
             }
             // Any exit code other than 0 or 1 is cast through unchanged and will not match either
@@ -74,7 +84,7 @@ namespace UserProcess
         {
             DebugLog.DebugMsg.WriteLine(DebugLog.DebugMsg.Level.LogOnly, string.Format("Execute {0}", command));
             devcieVersion = "";
-            Process process = new Process();
+            using Process process = new Process();
             ProcessStartInfo startInfo = process.StartInfo;
             startInfo.WorkingDirectory = Path.GetDirectoryName(toolName);
             startInfo.RedirectStandardOutput = true;

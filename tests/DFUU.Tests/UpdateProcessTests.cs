@@ -33,6 +33,18 @@ namespace DFUU.Tests
             Assert.Equal("", version);
         }
 
+        /// <summary>
+        /// /bin/echo stands in for a tool that exits 0 with output of another form.
+        /// </summary>
+        [Theory]
+        [InlineData("-n X [X] Version=1.03", UpdateProcess.ReturnCode.Success, "1.03")]
+        [InlineData("-n X no version", UpdateProcess.ReturnCode.Fail, "")]
+        public void AReadTakesTheVersionBehindItsMarkerToTheEnd(string command, UpdateProcess.ReturnCode returnCode, string expected)
+        {
+            Assert.Equal(returnCode, new UpdateProcess().CreateProcess(UpdateProcess.CmdType.Read, "/bin/echo", command, out string version));
+            Assert.Equal(expected, version);
+        }
+
         [Fact]
         public void ACollectionReadGivesTheWholeOutput()
         {
