@@ -954,7 +954,16 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
             //delete temp folder
             if (Directory.Exists(executeDataPath))
             {
-                Directory.Delete(executeDataPath, true);
+                // A running read or update still holds the tool file; the close goes on without
+                // the deletion.
+                try
+                {
+                    Directory.Delete(executeDataPath, true);
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    DebugMsg.WriteLine(DebugMsg.Level.ConsoleOnly, $"WindowClose() => {ex.Message}");
+                }
             }
 
             if(ReadThread != null)
@@ -1099,13 +1108,13 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
                                 // is already known to be Success.
                                 if (status == verStatus)
                                 {
+                                    // The loop ends when every flagged component reaches the
+                                    // package version, or on the last attempt.
+                                    isDo = true;
                                     foreach (var component in collection.ComponetInfoList.ToArray())
                                     {
                                         if (component.IsUpdate)
                                         {
-                                            // Counts every flagged component on every attempt.
-                                            // With retries, updateNumber can exceed outOfDateQty.
-                                            updateNumber++;
                                             // versionCheck
                                             int resultVersion = -1;
                                             // The combined read output is split per component by
@@ -1118,8 +1127,7 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
                                                 case -1:
                                                     // A result of -1 means the device now reports a
                                                     // newer version than the package. Below the last
-                                                    // attempt, this just falls through and triggers
-                                                    // another update.
+                                                    // attempt, this triggers another update.
                                                     if (retry == _retry)
                                                     {
                                                         component.Success = false;
@@ -1129,6 +1137,10 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
                                                         isFail = true;
                                                         DebugMsg.WriteLine(DebugMsg.Level.Console_Log, $"Retry = {retry}");
                                                     }
+                                                    else
+                                                    {
+                                                        isDo = false;
+                                                    }
 
                                                     break;
 
@@ -1136,10 +1148,6 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
                                                     component.Success = true;
                                                     component.Status = "Device FW updated completion.";
                                                     component.color = Brushes.Green;
-                                                    // Any single component reaching the package version
-                                                    // ends the loop for the whole collection, even if
-                                                    // other components in it have not matched.
-                                                    isDo = true;
                                                     break;
                                                 case 1:
                                                 default:
@@ -1151,6 +1159,10 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
                                                         isDo = true;
                                                         isFail = true;
                                                         DebugMsg.WriteLine(DebugMsg.Level.Console_Log, $"Retry = {retry}");
+                                                    }
+                                                    else
+                                                    {
+                                                        isDo = false;
                                                     }
 
                                                     break;
@@ -1209,6 +1221,8 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
                             retry++;
                         }
                         while (!isDo);
+                        // Each flagged component counts once, however many attempts it took.
+                        updateNumber += collection.ComponetInfoList.Count(x => x.IsUpdate);
                         Progress = updateNumber;
                         updateMessage.updateNumber = updateNumber;
                         UpdateMessageEvent(this, updateMessage);
@@ -1430,7 +1444,8 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
         /// means equal, -1 means the device is newer. For Vendor "CY", only versions tagged "md."
         /// or "dm." are compared, and any other value stays -1. For example, "md.1.2.0" against
         /// package "md.1.3.0" gives 1. RTK PD versions are compared as System.Version. For all
-        /// other components, the strings are compared with the culture-aware String.CompareTo.
+        /// other components, versions that System.Version can parse are compared as versions, so
+        /// "10.0" is newer than "9.0", and other strings with the culture-aware String.CompareTo.
         /// System.Version throws on text it cannot parse.
         /// </summary>
         public int VersionCheck(ComponentInfo component)
@@ -1456,6 +1471,10 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
             {
                 var newVersion = new Version(component.NewVersion);
                 var oldVersion = new Version(component.CurrentVersion);
+                result = newVersion.CompareTo(oldVersion);
+            }
+            else if (Version.TryParse(component.NewVersion, out Version newVersion) && Version.TryParse(component.CurrentVersion, out Version oldVersion))
+            {
                 result = newVersion.CompareTo(oldVersion);
             }
             else
