@@ -195,10 +195,7 @@ namespace Dorvilia.lib
                             {
                                 Commands.TryGetValue(Command.UpdatePd, out cmd);
 
-                                // UpdatePd has four slots, so Image fills {4} and is not used.
-                                // HubLayer lands in the {3} slot, which the table comment labels
-                                // IMAGE.
-                                command = string.Format(cmd, component.ModelName, component.Vid, component.Pid, component.HubLayer, component.Image); ;
+                                command = string.Format(cmd, component.ModelName, component.Vid, component.Pid, component.Image); ;
                             }
                             break;
                         case "RTK":
