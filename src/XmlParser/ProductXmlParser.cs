@@ -301,9 +301,12 @@ namespace XmlParser
                         collectionItem.Vendor = node.InnerText;
                         break;
 
+                    case "#comment":
+                        break;
+
                     default:                        
-                        // Text nodes, comments and unknown elements land here as well and each one
-                        // produces a component and advances the index.
+                        // Text nodes and unknown elements land here as well and each one produces
+                        // a component and advances the index.
                         collectionItem.ComponetInfoList.AddRange(NextNodesParser(node.ChildNodes,node.Name, collectionItem.Group, ++index));
                         break;
                 }           
@@ -337,6 +340,9 @@ namespace XmlParser
 
                     case "Collection":
                         collectionItems.Add(Collections(rootNode.ChildNodes));
+                        break;
+
+                    case "#comment":
                         break;
 
                     default:
