@@ -79,7 +79,7 @@ namespace Dorvilia.Pack
         public void Pack(string toolName, string packageName)
         {
             var crc32OfSelf = new Crc32();
-            var crc32Of7z = new Crc32();
+            var crc32OfPackage = new Crc32();
 
             // The trailer is written onto the end of the tool file itself, so running Pack twice
             // on one file appends a second tag and package.
@@ -106,9 +106,9 @@ namespace Dorvilia.Pack
                 bw.Write(crc32OfSelf.Crc32Value);
 
                 var package = File.ReadAllBytes(packageName);
-                crc32Of7z.AddData(package);
+                crc32OfPackage.AddData(package);
                 bw.Write(package.Length);
-                bw.Write(crc32Of7z.Crc32Value);
+                bw.Write(crc32OfPackage.Crc32Value);
                 bw.Write(package);
             }
 
@@ -131,7 +131,7 @@ namespace Dorvilia.Pack
         {
             // Succeeds only when both the xml file and the interface tool are present and the
             // top-level files are larger than the minimum.
-            bool autho = false;
+            bool result = false;
 
             // Stores the path on the instance so a later Pack can delete the intermediate zip.
             zipPath = Path.Combine(Environment.CurrentDirectory, _packDirectory, _packageZipName);
@@ -166,10 +166,10 @@ namespace Dorvilia.Pack
             // Check if package is exist
             if (File.Exists(zipPath))
             {
-                autho = true;
+                result = true;
             }
 
-            return autho;
+            return result;
         }
 
         #endregion
@@ -181,13 +181,13 @@ namespace Dorvilia.Pack
         /// <returns></returns>
         public bool GetMetaDataInformation()
         {
-            bool autho = false;
+            bool result = false;
             // Reads the trailer from the running entry executable, so this only finds a package in
             // a packed build.
             _selfExePath = Assembly.GetEntryAssembly().Location;
 
             var crc32OfSelf = new Crc32();
-            var crc32Of7z = new Crc32();
+            var crc32OfPackage = new Crc32();
 
             using (var br = new BinaryReader(File.OpenRead(_selfExePath)))
             {
@@ -230,21 +230,21 @@ namespace Dorvilia.Pack
                         // check pack.zip crc
                         br.BaseStream.Position = packInformation.PackagePositon;
                         byte[] packageBytes = br.ReadBytes(packInformation.packageLength);
-                        crc32Of7z.AddData(packageBytes);
-                        if (crc32Of7z.Crc32Value == packInformation.packageCrc32Value)
+                        crc32OfPackage.AddData(packageBytes);
+                        if (crc32OfPackage.Crc32Value == packInformation.packageCrc32Value)
                         {
                             packInformation.packageVaild = true;
                         }
 
                         // True means only that a tag was found, not that either CRC matched.
-                        autho = true;
+                        result = true;
                     }
 
                     break;
                 }
             }
 
-            return autho;
+            return result;
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace Dorvilia.Pack
         {
             // Requires GetMetaDataInformation to have run first, because it relies on _selfExePath
             // and the package position stored there.
-            bool autho = false;
+            bool result = false;
 
             using (var br = new BinaryReader(File.OpenRead(_selfExePath)))
             {
@@ -265,11 +265,11 @@ namespace Dorvilia.Pack
                 // unzip - default extrat to temp
                 if (Unzip(packageBytes, false))
                 {
-                    autho = true;
+                    result = true;
                 }
             }
 
-            return autho;
+            return result;
         }
 
         /// <summary>
@@ -279,13 +279,13 @@ namespace Dorvilia.Pack
         /// <returns></returns>
         public bool UnPack(string toolName, bool inLocal)
         {
-            bool autho = false;
+            bool result = false;
 
             // The local extract folder sits next to the given tool, not in the working directory.
             _localPath = Path.Combine(Path.GetDirectoryName(toolName), _unPackDirectory);
 
             var crc32OfSelf = new Crc32();
-            var crc32Of7z = new Crc32();
+            var crc32OfPackage = new Crc32();
 
             using (var br = new BinaryReader(File.OpenRead(toolName)))
             {
@@ -316,8 +316,8 @@ namespace Dorvilia.Pack
                         // check pack.zip crc
                         br.BaseStream.Position = packInformation.PackagePositon;
                         byte[] packageBytes = br.ReadBytes(packInformation.packageLength);
-                        crc32Of7z.AddData(packageBytes);
-                        if (crc32Of7z.Crc32Value == packInformation.packageCrc32Value)
+                        crc32OfPackage.AddData(packageBytes);
+                        if (crc32OfPackage.Crc32Value == packInformation.packageCrc32Value)
                         {
                             packInformation.packageVaild = true;
                         }
@@ -325,7 +325,7 @@ namespace Dorvilia.Pack
                         // unzip - default extrat to temp
                         if (Unzip(packageBytes, inLocal))
                         {
-                            autho = true;
+                            result = true;
                         }
                     }
 
@@ -333,7 +333,7 @@ namespace Dorvilia.Pack
                 }
             }
 
-            return autho;
+            return result;
         }
 
         /// <summary>
@@ -387,12 +387,12 @@ namespace Dorvilia.Pack
             {
                 // Separate from the prefix check so an entry that resolves to the base folder
                 // itself does not match the trailing-separator prefix.
-                string pcUsbMgr = Directory.CreateDirectory(extractPath).FullName;
+                string extractFullPath = Directory.CreateDirectory(extractPath).FullName;
                 // The trailing separator stops a sibling folder whose name starts with the same
                 // text from passing the containment check.
-                string basePrefix = pcUsbMgr.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal)
-                    ? pcUsbMgr
-                    : pcUsbMgr + Path.DirectorySeparatorChar;
+                string basePrefix = extractFullPath.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal)
+                    ? extractFullPath
+                    : extractFullPath + Path.DirectorySeparatorChar;
 
                 try
                 {
@@ -400,7 +400,7 @@ namespace Dorvilia.Pack
                     {
                         // GetFullPath collapses ".." segments so the check below sees the real
                         // destination.
-                        string destFullPath = Path.GetFullPath((Path.Combine(pcUsbMgr, entry.FullName)));
+                        string destFullPath = Path.GetFullPath(Path.Combine(extractFullPath, entry.FullName));
 
                         // Entries that would land outside the extraction folder abort the whole
                         // extraction; files already written stay on disk.
@@ -442,7 +442,7 @@ namespace Dorvilia.Pack
         }
 
         # endregion
-        #region main main main
+        #region Search
         /// <summary>
         /// Find Position for Pattern.
         /// </summary>
