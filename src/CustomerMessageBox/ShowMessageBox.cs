@@ -11,8 +11,7 @@ namespace CustomerMessageBox
     {
         public bool ShowErrorWithBtnOK(string caption, StringBuilder builder)
         {
-            // Hand is the error (stop) icon.
-            MessageBoxImage im = MessageBoxImage.Hand;
+            MessageBoxImage im = MessageBoxImage.Error;
             MessageBoxButton mb = MessageBoxButton.OK;
             if (MessageBox.Show(builder.ToString(), caption, mb, im, MessageBoxResult.OK) != MessageBoxResult.OK)
             {
@@ -23,8 +22,7 @@ namespace CustomerMessageBox
 
         public bool ShowInformationWithBtnOK(string caption, StringBuilder builder)
         {
-            // Asterisk is the information icon.
-            MessageBoxImage im = MessageBoxImage.Asterisk;
+            MessageBoxImage im = MessageBoxImage.Information;
             MessageBoxButton mb = MessageBoxButton.OK;
             if (MessageBox.Show(builder.ToString(), caption, mb, im, MessageBoxResult.OK) != MessageBoxResult.OK)
             {
@@ -35,8 +33,7 @@ namespace CustomerMessageBox
 
         public bool ShowWarningWithBtnOK(string caption, StringBuilder builder)
         {
-            // Exclamation is the warning icon.
-            MessageBoxImage im = MessageBoxImage.Exclamation;
+            MessageBoxImage im = MessageBoxImage.Warning;
             MessageBoxButton mb = MessageBoxButton.OK;
             if (MessageBox.Show(builder.ToString(), caption, mb, im, MessageBoxResult.OK) != MessageBoxResult.OK)
             {
