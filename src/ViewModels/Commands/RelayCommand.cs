@@ -81,8 +81,6 @@ namespace ViewModels.Commands
         /// </summary>
         public RelayCommand(Action<T> execute):this(execute, null)
         {
-            // Reassigns what the chained constructor already set; it has no further effect.
-            _execute = execute;
         }
 
         /// <summary>
