@@ -79,7 +79,7 @@ namespace XmlParser
 
                     case "MemoryShare":
                         // Only the exact text "Yes" counts; "yes" or "YES" gives false.
-                        comp.MemoryShare = childNode.InnerText == "Yes" ? true : false;
+                        comp.MemoryShare = childNode.InnerText == "Yes";
                         break;
 
                     case "ModelName":
@@ -155,9 +155,8 @@ namespace XmlParser
         /// <summary>
         /// Changes and returns the same object passed in.
         /// </summary>
-        private ComponentInfo NodeWithChildParser(ComponentInfo componentInfo, XmlNodeList nodes)
+        private ComponentInfo NodeWithChildParser(ComponentInfo comp, XmlNodeList nodes)
         {
-            var comp = componentInfo;
             comp.Childs = new Childs();
             
             foreach (XmlNode node in nodes)
@@ -235,7 +234,7 @@ namespace XmlParser
                         break;
 
                     case "MemoryShare":
-                        compTotal.MemoryShare = node.InnerText == "Yes" ? true : false;
+                        compTotal.MemoryShare = node.InnerText == "Yes";
                         break;
 
                     // 因為PD會因為memory share設定為yes而child的資訊不一樣,所以在這裡存取
@@ -325,7 +324,6 @@ namespace XmlParser
             foreach (XmlNode rootNode in xmlNodeList)
             {
                 List<Collection> collectionItems = new List<Collection>();
-                ComponentInfo compTotal = new ComponentInfo();
                 List<ComponentInfo> lstTotal = new List<ComponentInfo>();
 
                 switch (rootNode.Name)
@@ -454,8 +452,6 @@ namespace XmlParser
         /// </summary>
         private int CheckDockUsbDeviceQty(List<ComponentInfo> components)
         {
-            var hubs = new List<USBLib.USB.USBHub>();
-            var devices = new List<USBLib.USB.USBDevice>();
             var qty = 0;
 
             foreach (var comp in components)

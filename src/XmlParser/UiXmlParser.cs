@@ -39,8 +39,6 @@ namespace XmlParser
                     {
                         foreach (XmlNode childNode in node.ChildNodes)
                         {
-                            XmlNodeList childNodes = childNode.ChildNodes;
-
                             switch (childNode.Name)
                             {
                                 case "GuiLayoutType":
