@@ -28,7 +28,7 @@ namespace UserProcess
         /// 5678" looks for "[ABC] Version=" and takes the text up to the next CRLF, or to the
         /// end of the output. Output without that marker makes the read fail.
         /// </summary>
-        public UpdateProcess.ReturnCode CreateProcess(UpdateProcess.CmdType cmdType, string toolName, string command, out string devcieVersion)
+        public ReturnCode CreateProcess(CmdType cmdType, string toolName, string command, out string devcieVersion)
         {
             DebugLog.DebugMsg.WriteLine(DebugLog.DebugMsg.Level.LogOnly, string.Format("Execute {0}", command));
             devcieVersion = "";
@@ -49,7 +49,7 @@ namespace UserProcess
             // closes its output, so a longer run still completes here.
             process.WaitForExit(2000);
             string line = process.StandardOutput.ReadToEnd();
-            if (process.ExitCode == (int)UpdateProcess.ReturnCode.Success && cmdType == UpdateProcess.CmdType.Read)
+            if (process.ExitCode == (int)ReturnCode.Success && cmdType == CmdType.Read)
             {
                 string[] commandParaArray = command.Split(' ');
                 string parseStr = string.Format("[{0}] Version=", commandParaArray[1]);
@@ -57,7 +57,7 @@ namespace UserProcess
                 // Output without the marker holds no version, so the read fails.
                 if (spot == -1)
                 {
-                    return UpdateProcess.ReturnCode.Fail;
+                    return ReturnCode.Fail;
                 }
                 int spotNewLine = line.IndexOf("\r\n", spot + 1);
                 if (spotNewLine == -1)
@@ -68,7 +68,7 @@ namespace UserProcess
             }
             // Any exit code other than 0 or 1 is cast through unchanged and will not match either
             // named value.
-            UpdateProcess.ReturnCode returnCode = (UpdateProcess.ReturnCode)process.ExitCode;
+            ReturnCode returnCode = (ReturnCode)process.ExitCode;
 
             process.Dispose();
             process.Close();
@@ -80,7 +80,7 @@ namespace UserProcess
         /// Collection variant: the whole standard output is returned as the version text without
         /// parsing, and only when the exit code is 0.
         /// </summary>
-        public UpdateProcess.ReturnCode CreateProcessForCollection(UpdateProcess.CmdType cmdType, string toolName, string command, out string devcieVersion)
+        public ReturnCode CreateProcessForCollection(CmdType cmdType, string toolName, string command, out string devcieVersion)
         {
             DebugLog.DebugMsg.WriteLine(DebugLog.DebugMsg.Level.LogOnly, string.Format("Execute {0}", command));
             devcieVersion = "";
@@ -96,12 +96,12 @@ namespace UserProcess
             process.Start();
             process.WaitForExit(2000);
             string line = process.StandardOutput.ReadToEnd();
-            if (process.ExitCode == (int)UpdateProcess.ReturnCode.Success )
+            if (process.ExitCode == (int)ReturnCode.Success )
             {
                //直接印出版本資料
                 devcieVersion = line;
             }
-            UpdateProcess.ReturnCode returnCode = (UpdateProcess.ReturnCode)process.ExitCode;
+            ReturnCode returnCode = (ReturnCode)process.ExitCode;
 
             process.Dispose();
             process.Close();
