@@ -687,7 +687,7 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
         /// </summary>
         public ComponentInfoCollection DetectHardwareComponent()
         {
-            ComponentInfoCollection result = new ComponentInfoCollection();
+            ComponentInfoCollection result;
             string company = ProductInfoParser.GetProductInfo().Company;
             if (company == "Tragus")
             {
@@ -1116,12 +1116,11 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
                                         if (component.IsUpdate)
                                         {
                                             // versionCheck
-                                            int resultVersion = -1;
                                             // The combined read output is split per component by
                                             // its "[ModelName][index] Version=" tag.
                                             component.CurrentVersion = GetCollectionVersionParser(rawData, component);
 
-                                            resultVersion = VersionCheck(component);
+                                            int resultVersion = VersionCheck(component);
                                             switch (resultVersion)
                                             {
                                                 case -1:
@@ -1281,9 +1280,7 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
                                 component.CurrentVersion = rawData;
                                 if (status == verStatus)
                                 {
-                                    int resultVersion = -1;
-                                    component.CurrentVersion = rawData;
-                                    resultVersion = VersionCheck(component);
+                                    int resultVersion = VersionCheck(component);
 
                                     switch (resultVersion)
                                     {
@@ -1494,9 +1491,7 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
         {
             if (returnCode == UserProcess.UpdateProcess.ReturnCode.Success)
             {
-                int result = -1;
-
-                result = VersionCheck(component);
+                int result = VersionCheck(component);
                 switch (result)
                 {
                     case -1:
@@ -1619,9 +1614,8 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
                     {
                         foreach (var component in collection.ComponetInfoList.ToArray())
                         {
-                            ComponentInfo newComponent = new ComponentInfo();
                             component.CurrentVersion = GetCollectionVersionParser(rawData, component);
-                            newComponent = VersionCheckAndSet(component, status);
+                            ComponentInfo newComponent = VersionCheckAndSet(component, status);
                             if (newComponent.IsOutOfDate && newComponent.IsUpdate)
                             {
                                 updateNumber++;
@@ -1637,7 +1631,6 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
                         isFail = true;
                         foreach (var component in collection.ComponetInfoList.ToArray())
                         {
-                            ComponentInfo newComponent = new ComponentInfo();
                             component.CurrentVersion = GetCollectionVersionParser(rawData, component);
                             VersionCheckAndSet(component, status);
                             ReadMessageEvent(this, updateMessage);
@@ -1652,7 +1645,6 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
             // from being read.
             foreach (var component in ComponetInfoList.ToArray())
             {
-                ComponentInfo newComponent = new ComponentInfo();
                 if (component.Group == "")
                 {
                     UserProcess.UpdateProcess.ReturnCode status = UserProcess.UpdateProcess.ReturnCode.Fail;
@@ -1665,7 +1657,7 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
                     if (status == UserProcess.UpdateProcess.ReturnCode.Success)
                     {
                         component.CurrentVersion = rawData;
-                        newComponent = VersionCheckAndSet(component, status);
+                        ComponentInfo newComponent = VersionCheckAndSet(component, status);
                         if (newComponent.IsUpdate)
                         {
                             updateNumber++;
@@ -1674,7 +1666,7 @@ namespace DockFirmwareUpdateUtility.ViewModels.GuiViewModels
                     else
                     {
                         component.CurrentVersion = rawData;
-                        newComponent = VersionCheckAndSet(component, status);
+                        VersionCheckAndSet(component, status);
                         isFail = true;
                     }
                     ReadMessageEvent(this, updateMessage);
