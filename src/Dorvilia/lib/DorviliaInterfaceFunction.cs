@@ -195,13 +195,13 @@ namespace Dorvilia.lib
                             {
                                 Commands.TryGetValue(Command.UpdatePd, out cmd);
 
-                                command = string.Format(cmd, component.ModelName, component.Vid, component.Pid, component.Image); ;
+                                command = string.Format(cmd, component.ModelName, component.Vid, component.Pid, component.Image);
                             }
                             break;
                         case "RTK":
                             Commands.TryGetValue(Command.UpdatePdMstRtk, out cmd);
 
-                            command = string.Format(cmd, string.Format("{0}_{1}", component.ModelName, component.parents.Vendor), component.Vid, component.Pid, component.HubLayer, component.SlaveAddr, component.Image); ;
+                            command = string.Format(cmd, string.Format("{0}_{1}", component.ModelName, component.parents.Vendor), component.Vid, component.Pid, component.HubLayer, component.SlaveAddr, component.Image);
                             break;
                         case "CY":
                             // Under an AT32 parent, ToolsType "1" routes through the _1 MCU
@@ -233,7 +233,7 @@ namespace Dorvilia.lib
 
                             // The default PD case passes Image as {3}. The model is suffixed with
                             // the parent's vendor, e.g. "M_VIA".
-                            command = string.Format(cmd, string.Format("{0}_{1}", component.ModelName, component.parents.Vendor), component.Vid, component.Pid, component.Image); ;
+                            command = string.Format(cmd, string.Format("{0}_{1}", component.ModelName, component.parents.Vendor), component.Vid, component.Pid, component.Image);
                             break;
                     }
                     break;
@@ -248,7 +248,7 @@ namespace Dorvilia.lib
 
                                 // Behind a VIA parent the MST hub is addressed through its
                                 // billboard VID/PID, not its own.
-                                command = string.Format(cmd, string.Format("{0}_{1}", component.ModelName, component.parents.Vendor), component.Billboard_Vid, component.Billboard_Pid, component.HubLayer, component.Image); ;
+                                command = string.Format(cmd, string.Format("{0}_{1}", component.ModelName, component.parents.Vendor), component.Billboard_Vid, component.Billboard_Pid, component.HubLayer, component.Image);
                             }
                             else if (component.parents.Vendor == "AT32")
                             {
@@ -277,7 +277,7 @@ namespace Dorvilia.lib
                         case "SYNAPTICS":
                             Commands.TryGetValue(Command.UpdatePdMstRtk, out cmd);
 
-                            var modelName = string.Format("{0}_RTK", component.ModelName, component.Vendor); ;
+                            var modelName = string.Format("{0}_RTK", component.ModelName, component.Vendor);
                             command = string.Format(cmd, modelName, component.Vid, component.Pid, component.HubLayer, component.SlaveAddr, component.Image);
                             break;
                     }
