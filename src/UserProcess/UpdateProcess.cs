@@ -70,9 +70,6 @@ namespace UserProcess
             // named value.
             ReturnCode returnCode = (ReturnCode)process.ExitCode;
 
-            process.Dispose();
-            process.Close();
-
             return returnCode;
 
         }
@@ -102,9 +99,6 @@ namespace UserProcess
                 devcieVersion = line;
             }
             ReturnCode returnCode = (ReturnCode)process.ExitCode;
-
-            process.Dispose();
-            process.Close();
 
             return returnCode;
 
